@@ -41,10 +41,19 @@ namespace ZSafeAreaHelper
 
         /// <summary>
         /// Pixel insets of Screen.safeArea from each screen edge, floored at zero. For example,
-        /// width 1000 with safe xMin 44 and xMax 966 gives left 44 and right 34.
+        /// width 1000 with safe xMin 44 and xMax 966 gives left 44 and right 34. While an active,
+        /// enabled SafeAreaTester is in the scene, its simulated offsets are returned instead.
         /// </summary>
         public static SafeAreaOffsets GetSafeAreaOffsets()
         {
+            foreach (var tester in UnityEngine.Object.FindObjectsOfType<SafeAreaTester>())
+            {
+                if (tester.isActiveAndEnabled)
+                {
+                    return tester.safeAreaOffsets;
+                }
+            }
+
             var safeArea = Screen.safeArea;
             var full = new Rect(0, 0, Screen.width, Screen.height);
             var end = new SafeAreaOffsets(0, 0, 0, 0)
