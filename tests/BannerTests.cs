@@ -124,7 +124,7 @@ public class BannerTests : EngineTest
     [Fact]
     public void InterstitialShowsCyclesClicksAndCloses()
     {
-        var bms = Start("demo_game", "de");
+        var bms = Start("demo_game");
         string shown = null, clicked = null;
         var closed = false;
 
@@ -134,33 +134,50 @@ public class BannerTests : EngineTest
         var root = dialog.transform;
         Assert.Same(bms.transform.parent, root.parent);
         Assert.Equal("tower-1 Tower Studio winter", shown);
-        Assert.Equal("Erklimme den Turm!", root.Find("Text").GetComponent<UnityEngine.UI.Text>().text);
-        Assert.Equal(64f / 96, root.Find("Banner").GetComponent<UnityEngine.UI.AspectRatioFitter>().aspectRatio);
+        Assert.Equal("Climb the tower!", root.Find("Text").GetComponent<UnityEngine.UI.Text>().text);
         Assert.Equal(64, root.Find("Banner").GetComponent<UnityEngine.UI.Image>().sprite.texture.width);
+        Assert.Equal(64f / 96, root.Find("Banner").GetComponent<UnityEngine.UI.AspectRatioFitter>().aspectRatio);
         Assert.True(root.Find("LeftArrow").gameObject.activeSelf);
         Assert.Equal(3, root.Find("Crumbs").childCount);
 
         dialog.OnRightArrow();
-        Assert.Equal("Race your friends", root.Find("Text").GetComponent<UnityEngine.UI.Text>().text);
+        Assert.Equal("racer-1 Racer Works launch", shown);
         Assert.Equal(Color.white, root.Find("Crumbs").GetChild(1).GetComponent<UnityEngine.UI.Image>().color);
         Assert.Equal(0.5f, root.Find("Crumbs").GetChild(0).GetComponent<UnityEngine.UI.Image>().color.a);
         dialog.OnLeftArrow();
         dialog.OnLeftArrow();
-        Assert.Equal("Download", root.Find("Text").GetComponent<UnityEngine.UI.Text>().text);
+        Assert.StartsWith("puzzle-1", shown);
 
         dialog.OnClickThrough();
         Assert.Equal("puzzle-1", clicked);
         Assert.Contains("OpenURL: https://games.example/puzzle", m_log.ToString());
-        Assert.False(dialog.GetComponent<AudioSource>().isPlaying);
 
-        bms.soundEnabled = true;
         dialog.OnCloseButton();
         Assert.True(closed);
-        Assert.True(dialog.GetComponent<AudioSource>().isPlaying);
         Assert.True(dialog.GetComponent<Animator>().GetBool("Dismiss"));
         dialog.gameObject.SendMessage("Destroy");
         Assert.True(dialog == null);
         Assert.Empty(Object.FindObjectsOfType<Interstitial>());
+    }
+
+    [Fact]
+    public void TextFollowsTheLocaleThenEnglishThenDownloadAndSoundStartsOff()
+    {
+        var bms = Start("demo_game", "de");
+        bms.Show(Banner.Type.InterstitialRoulette, null, null, null);
+        var dialog = Object.FindObjectsOfType<Interstitial>().Single();
+        var text = dialog.transform.Find("Text").GetComponent<UnityEngine.UI.Text>();
+
+        Assert.Equal("Erklimme den Turm!", text.text);
+        dialog.OnRightArrow();
+        Assert.Equal("Race your friends", text.text);
+        dialog.OnRightArrow();
+        Assert.Equal("Download", text.text);
+        Assert.False(dialog.GetComponent<AudioSource>().isPlaying);
+
+        bms.soundEnabled = true;
+        dialog.OnRightArrow();
+        Assert.True(dialog.GetComponent<AudioSource>().isPlaying);
     }
 
     [Fact]

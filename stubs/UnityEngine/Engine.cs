@@ -101,8 +101,8 @@ namespace UnityEngine
     public static class Resources
     {
         /// <summary>
-        /// Reads Resources/&lt;path&gt;.prefab beside the program: one object a line, indented two
-        /// spaces a level, as "Name: Component Component"; a line "field = Child/Path" sets that
+        /// Reads Resources/&lt;path&gt;.prefab beside the program: one object a line, indented one
+        /// tab a level, as "Name: Component Component"; a line "field = Child/Path" sets that
         /// field of the object above to the object at the path from the root ("." is the root),
         /// or to its component of the field's type. Returns an asset outside the scene, or null.
         /// </summary>
@@ -125,7 +125,7 @@ namespace UnityEngine
                     continue;
                 }
 
-                var depth = (line.Length - line.TrimStart().Length) / 2;
+                var depth = line.Length - line.TrimStart('\t').Length;
                 var go = new GameObject(parts[0].Trim(), false);
                 foreach (var typeName in parts[1].Split(' ', StringSplitOptions.RemoveEmptyEntries))
                 {

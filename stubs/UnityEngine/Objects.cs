@@ -45,7 +45,7 @@ namespace UnityEngine
                         if ((field.IsPublic || field.IsDefined(typeof(SerializeField))) && !field.IsInitOnly)
                         {
                             var value = field.GetValue(pair.Key);
-                            field.SetValue(pair.Value, value is Object o && o is not null && copies.TryGetValue(o, out var copy) ? copy : value);
+                            field.SetValue(pair.Value, value is Object o && copies.TryGetValue(o, out var copy) ? copy : value);
                         }
                     }
                 }
@@ -53,11 +53,8 @@ namespace UnityEngine
 
             GameObject.Change(root, () =>
             {
-                foreach (var go in root.Tree())
-                {
-                    GameObject.s_scene.Add(go);
-                }
                 root.transform.SetParent(parent);
+                GameObject.s_scene.AddRange(root.Tree());
             });
             return (T)copies[original];
         }
