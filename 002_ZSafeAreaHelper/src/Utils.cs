@@ -42,7 +42,8 @@ namespace ZSafeAreaHelper
         /// <summary>
         /// Pixel insets of Screen.safeArea from each screen edge, floored at zero. For example,
         /// width 1000 with safe xMin 44 and xMax 966 gives left 44 and right 34. While an active,
-        /// enabled SafeAreaTester is in the scene, its simulated offsets are returned instead.
+        /// enabled SafeAreaTester is in the scene, its simulated offsets are returned instead, in
+        /// root canvas units (the screen's pixels for an overlay canvas).
         /// </summary>
         public static SafeAreaOffsets GetSafeAreaOffsets()
         {

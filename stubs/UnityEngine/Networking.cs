@@ -36,9 +36,11 @@ namespace UnityEngine.Networking
         }
     }
 
+    /// <summary>
+    /// The request is already done when this is returned.
+    /// </summary>
     public class UnityWebRequestAsyncOperation
     {
-        public bool isDone => true;
     }
 
     public class UnityWebRequest
