@@ -1,7 +1,6 @@
 // A stand-in for Unity's UI module: the layout interfaces, an immediate layout rebuild, and the
 // graphics that the banner dialogs bind (there is no renderer, so they only hold their values).
 using System.Linq;
-using UnityEngine.UI;
 
 namespace UnityEngine.EventSystems
 {
