@@ -70,8 +70,10 @@ public class BannerTests : EngineTest
     }
 
     [Fact]
-    public void StaleConfigIsDownloadedWithItsImagesIntoTheCache()
+    public void StaleConfigIsDownloadedWithItsImagesIntoTheCacheEvenOverABrokenOne()
     {
+        Cache("<remotedata><banners>", false);
+
         var bms = Start("demo_game");
 
         Assert.Contains("GET /bms-feeder/csp?app=demo_game&fv=4&platform=android&store=google&", m_log.ToString());
@@ -183,12 +185,15 @@ public class BannerTests : EngineTest
     [Fact]
     public void CarouselHoldsOnlyCachedBannersAndHidesPagingForOne()
     {
-        Cache(Config(("a", "tower_portrait.png", "interstitial_roulette"), ("b", "../missing.png", "interstitial_roulette")), true, "tower_portrait.png");
+        var config = Config(("a", "tower_portrait.png", "interstitial_roulette"), ("b", "missing.png", "interstitial_roulette"));
+        Cache(config.Replace("<en>a</en>", ""), true, "tower_portrait.png");
         var bms = Start("demo_game");
 
         bms.Show(Banner.Type.InterstitialRoulette, null, null, null);
 
+        Assert.False(File.Exists(Path.Combine(cacheFolder, "missing.png")));
         var root = Object.FindObjectsOfType<Interstitial>().Single().transform;
+        Assert.Equal("Download", root.Find("Text").GetComponent<UnityEngine.UI.Text>().text);
         Assert.False(root.Find("LeftArrow").gameObject.activeSelf);
         Assert.False(root.Find("RightArrow").gameObject.activeSelf);
         Assert.False(root.Find("Crumbs").gameObject.activeSelf);

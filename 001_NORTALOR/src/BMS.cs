@@ -81,7 +81,16 @@ namespace NORTALOR {
 			if (File.Exists(cachePath))
 			{
 				var rawText = File.ReadAllText(cachePath);
-				ParseConfig(rawText);
+				// A cached body that fails to deserialize is skipped, so the download below can
+				// replace it.
+				try
+				{
+					ParseConfig(rawText);
+				}
+				catch (System.InvalidOperationException e)
+				{
+					UnityEngine.Debug.Log(e.Message);
+				}
 			}
 
 			float timeout = 10;
@@ -289,7 +298,7 @@ namespace NORTALOR {
 
 			var uri = new System.Uri(sb.ToString());
 
-			var www = UnityEngine.Networking.UnityWebRequest.Get(uri);
+			using var www = UnityEngine.Networking.UnityWebRequest.Get(uri);
 			yield return www.SendWebRequest();
 
 			if (www.isNetworkError || www.isHttpError)
@@ -303,7 +312,7 @@ namespace NORTALOR {
 				Directory.CreateDirectory(Path.Combine(Application.temporaryCachePath, "zeptobms"));
 				File.WriteAllText(savePath, text);
 				// The response is written to disk before parsing, so a body that fails to
-				// deserialize stays cached and is parsed again on the next start.
+				// deserialize stays cached until the next start skips it and downloads again.
 				ParseConfig(text);
 
 				// The timestamp is saved only after a successful download and parse, so failures
@@ -329,10 +338,10 @@ namespace NORTALOR {
 
 			var uri = new System.Uri(sb.ToString());
 
-			var www = UnityEngine.Networking.UnityWebRequest.Get(uri);
+			using var www = UnityEngine.Networking.UnityWebRequest.Get(uri);
 
 			// Streams the body straight to the cache file; the file's presence is what
-			// HasCachedImage later checks.
+			// HasCachedImage later checks, so the body of a failed request is deleted.
 			www.downloadHandler = new UnityEngine.Networking.DownloadHandlerFile(filePath);
 
 			yield return www.SendWebRequest();
@@ -340,6 +349,7 @@ namespace NORTALOR {
 			if (www.isNetworkError || www.isHttpError)
 			{
 				UnityEngine.Debug.Log(www.error);
+				File.Delete(filePath);
 			}
 		}
 

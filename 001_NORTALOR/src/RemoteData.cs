@@ -106,8 +106,8 @@ namespace NORTALOR {
 		internal string Localized(string locale)
 		{
 			string defaultText = "Download";
-			// A text element with no children leaves this array null.
-			foreach (var localization in localizations)
+			// A text element with no children leaves this array null, and the default stays.
+			foreach (var localization in localizations ?? new System.Xml.XmlNode[0])
 			{
 				if (locale.Equals(localization.Name))
 				{

@@ -43,7 +43,7 @@ namespace UnityEngine.Networking
     {
     }
 
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         private static readonly HttpClient s_client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
         private readonly Uri m_uri;
@@ -60,6 +60,13 @@ namespace UnityEngine.Networking
         public bool isHttpError => responseCode >= 400;
 
         public static UnityWebRequest Get(Uri uri) => new UnityWebRequest(uri);
+
+        /// <summary>
+        /// Nothing is held past SendWebRequest here.
+        /// </summary>
+        public void Dispose()
+        {
+        }
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
