@@ -386,8 +386,7 @@ namespace NORTALOR {
 				// Size 1x1 is a placeholder; LoadImage resizes the texture to the decoded image.
 				Texture2D tex = new Texture2D(1, 1);
 				tex.LoadImage(bytes);
-				var sp = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f));
-				return sp;
+				return Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f));
 			}
 
 			return null;

@@ -57,15 +57,13 @@ namespace ZSafeAreaHelper
 
             var safeArea = Screen.safeArea;
             var full = new Rect(0, 0, Screen.width, Screen.height);
-            var end = new SafeAreaOffsets(0, 0, 0, 0)
+            return new SafeAreaOffsets(0, 0, 0, 0)
             {
                 left = Mathf.Max(safeArea.xMin - full.xMin, 0),
                 right = Mathf.Max(full.xMax - safeArea.xMax, 0),
                 bottom = Mathf.Max(safeArea.yMin - full.yMin, 0),
                 top = Mathf.Max(full.yMax - safeArea.yMax, 0),
             };
-
-            return end;
         }
 
         /// <summary>
@@ -103,9 +101,7 @@ namespace ZSafeAreaHelper
             var max = rect.max;
             min = transform.TransformPoint(min);
             max = transform.TransformPoint(max);
-            rect = new Rect(min, max - min);
-
-            return rect;
+            return new Rect(min, max - min);
         }
 
         public static Rect GetScreenRect(RectTransform transform, SafeAreaOffsets offsets)
@@ -119,9 +115,7 @@ namespace ZSafeAreaHelper
             max.y -= offsets.top;
             min = transform.TransformPoint(min);
             max = transform.TransformPoint(max);
-            rect = new Rect(min, max - min);
-
-            return rect;
+            return new Rect(min, max - min);
         }
 
         public static void DrawRect(Rect rect)
