@@ -98,7 +98,7 @@ namespace NORTALOR {
 			// current values round to steps of roughly two minutes, which swamps a 10 second
 			// timeout.
 			float configTimeStamp = PlayerPrefs.GetFloat(m_timestampKey, 0);
-			if (((float)(System.DateTime.UtcNow - new System.DateTime(1970, 1, 1)).TotalSeconds - configTimeStamp) > timeout)
+			if (((float)(System.DateTime.UtcNow - System.DateTime.UnixEpoch).TotalSeconds - configTimeStamp) > timeout)
 			{
 				StartCoroutine(DownloadFreshConfig());
 			}
@@ -317,7 +317,7 @@ namespace NORTALOR {
 
 				// The timestamp is saved only after a successful download and parse, so failures
 				// retry on the next LoadConfig.
-				var timeStamp = (float)(System.DateTime.UtcNow - new System.DateTime(1970, 1, 1)).TotalSeconds;
+				var timeStamp = (float)(System.DateTime.UtcNow - System.DateTime.UnixEpoch).TotalSeconds;
 				PlayerPrefs.SetFloat(m_timestampKey, timeStamp);
 			}
 		}

@@ -178,7 +178,7 @@ namespace ZSafeAreaHelper
             Gizmos.color = new Color(1, 0, 0, 0.5f);
             // An empty rect is passed in place of a safe region, so the separator's area is
             // hatched as unsafe.
-            Utils.DrawSafeAreaGrid(rect, new Rect(0, 0, 0, 0), -45);
+            Utils.DrawSafeAreaGrid(rect, Rect.zero, -45);
         }
     }
 }

@@ -147,7 +147,7 @@ namespace ZSafeAreaHelper
             var fromPoint = fullScreen.min;
 
             // 1. Calculate direction in rotation space
-            var direction = (Vector2)(Quaternion.Euler(0, 0, rotation) * new Vector2(1, 0));
+            var direction = (Vector2)(Quaternion.Euler(0, 0, rotation) * Vector2.right);
             var perpendicular = new Vector2(-direction.y, direction.x);
 
             // 2. Calculate size in screen space
