@@ -115,16 +115,16 @@ namespace NORTALOR {
 			// DTD processing is ignored and no resolver is set, so the downloaded XML cannot pull
 			// in external entities.
 			var reader = XmlReader.Create(stream, new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null });
-			RemoteData d = (RemoteData)serializer.Deserialize(reader);
+			RemoteData remoteData = (RemoteData)serializer.Deserialize(reader);
 
 			foreach (var v in m_cachedBanners.Values)
 			{
 				v.Clear();
 			}
 
-			if (d.banners != null)
+			if (remoteData.banners != null)
 			{
-				foreach (var banner in d.banners)
+				foreach (var banner in remoteData.banners)
 				{
 					// Must precede HasCachedImage and any later Banner property, which all go
 					// through this back reference.

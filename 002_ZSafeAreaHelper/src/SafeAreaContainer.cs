@@ -165,8 +165,8 @@ namespace ZSafeAreaHelper
 
 
             var padding = offsets;
-            var delta1 = new Vector2(padding.left, padding.bottom);
-            var delta2 = new Vector2(padding.right, padding.top);
+            var bottomLeftInset = new Vector2(padding.left, padding.bottom);
+            var topRightInset = new Vector2(padding.right, padding.top);
 
             var sizeDelta = rectTransform.sizeDelta;
             // Only when the anchors coincide does sizeDelta equal the size; stretched axes are
@@ -183,9 +183,9 @@ namespace ZSafeAreaHelper
 
             m_content.anchorMin = Vector2.zero;
             m_content.anchorMax = Vector2.one;
-            m_content.offsetMin = delta1;
+            m_content.offsetMin = bottomLeftInset;
             // offsetMax is measured inward from the top-right corner, hence negated.
-            m_content.offsetMax = -delta2;
+            m_content.offsetMax = -topRightInset;
 
             m_previousArea = padding;
         }

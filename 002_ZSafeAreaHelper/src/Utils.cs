@@ -175,68 +175,68 @@ namespace ZSafeAreaHelper
             var size = fullScreen.size.magnitude;
             for (var i = 0; i < count; i++)
             {
-                var currentIter = rotatedPoints[i];
+                var rotatedPoint = rotatedPoints[i];
                 var point = fullSizePoints[i];
 
                 if (i == 0)
                 {
-                    min = currentIter.y;
-                    max = currentIter.y;
+                    min = rotatedPoint.y;
+                    max = rotatedPoint.y;
                     fromPoint = point;
                 }
                 else
                 {
-                    if (min > currentIter.y)
+                    if (min > rotatedPoint.y)
                     {
-                        min = currentIter.y;
+                        min = rotatedPoint.y;
                         fromPoint = point;
                     }
-                    if (max < currentIter.y)
+                    if (max < rotatedPoint.y)
                     {
-                        max = currentIter.y;
+                        max = rotatedPoint.y;
                     }
                 }
             }
             var sizeDelta = max - min;
 
             // 3. Drawing
-            var offsetError = (
+            var meanInset = (
                     Mathf.Abs(fullScreen.xMin - safeArea.xMin)
                     + Mathf.Abs(fullScreen.xMax - safeArea.xMax)
                     + Mathf.Abs(fullScreen.yMin - safeArea.yMin)
                     + Mathf.Abs(fullScreen.yMax - safeArea.yMax)
                 ) * 0.25f;
             // The mean inset is zero only when both rects coincide, leaving nothing to hatch.
-            if (offsetError <= 0)
+            if (meanInset <= 0)
             {
                 return;
             }
 
-            var lineWidth = offsetError / 3;
+            var lineSpacing = meanInset / 3;
             // Spacing starts at a third of the mean inset, with the count clamped to 100..500. For
             // example, span 1000 and mean inset 30 give 100 lines 10 apart.
-            var linesCount = Mathf.CeilToInt(Mathf.Clamp(sizeDelta / lineWidth, 100, 500));
-            lineWidth = sizeDelta / linesCount;
+            var linesCount = Mathf.CeilToInt(Mathf.Clamp(sizeDelta / lineSpacing, 100, 500));
+            lineSpacing = sizeDelta / linesCount;
             for (var i = 0; i <= linesCount; i++)
             {
-                var origin = fromPoint + perpendicular * (i + 0.5f) * lineWidth;
-                var lineFloat1 = origin - direction * size;
-                var lineFloat2 = origin + direction * size;
+                var origin = fromPoint + perpendicular * (i + 0.5f) * lineSpacing;
+                var screenStart = origin - direction * size;
+                var screenEnd = origin + direction * size;
 
-                if (LineCollision(fullScreen, ref lineFloat1, ref lineFloat2))
+                if (LineCollision(fullScreen, ref screenStart, ref screenEnd))
                 {
                     // Copies are needed because clipping overwrites its endpoints.
-                    var lineInt1 = lineFloat1;
-                    var lineInt2 = lineFloat2;
-                    if (LineCollision(safeArea, ref lineInt1, ref lineInt2))
+                    var safeStart = screenStart;
+                    var safeEnd = screenEnd;
+                    if (LineCollision(safeArea, ref safeStart, ref safeEnd))
                     {
                         // A line crossing the safe rect is drawn only on either side of it.
-                        Gizmos.DrawLine(lineFloat1, lineInt1);
-                        Gizmos.DrawLine(lineInt2, lineFloat2);
+                        Gizmos.DrawLine(screenStart, safeStart);
+                        Gizmos.DrawLine(safeEnd, screenEnd);
                     }
                     else
                     {
-                        Gizmos.DrawLine(lineFloat1, lineFloat2);
+                        Gizmos.DrawLine(screenStart, screenEnd);
                     }
                 }
             }
